@@ -1,0 +1,11 @@
+using System;
+
+namespace JetBrains.Container
+{
+  public class ComponentContainerException : Exception
+  {
+    public ComponentContainerException(string message) : base(message)
+    {
+    }
+  }
+}

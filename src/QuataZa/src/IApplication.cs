@@ -1,0 +1,7 @@
+namespace JetBrains.Container
+{
+  public interface IApplication
+  {
+    int Run(string[] args);
+  }
+}
