@@ -146,7 +146,7 @@ namespace JetBrains.Container
       for (int i = 0; i < parameterInfos.Length; i++)
         parameters[i] = GetComponentInternal(parameterInfos[i].ParameterType, calledTypes);
 
-      object instance = Activator.CreateInstance(constructor.DeclaringType, parameters);
+      object instance = constructor.Invoke(parameters);
       RegisterComponent(instance);
       LOG.InfoFormat("Instance of type {0} created", instance.GetType().FullName);
     }
