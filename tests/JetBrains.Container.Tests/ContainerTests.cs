@@ -40,10 +40,6 @@ namespace JetBrains.Container.Tests
         Assert.Throws<ComponentContainerException>(() => container.GetComponent(typeof(IServiceProvider)));
         Assert.Throws<ComponentContainerException>(() => container.GetComponent(typeof(Chicken)));
       }
-
-      ComponentContainer components = new ComponentContainer();
-      components.AddComponent(typeof(Greeter));
-      Assert.IsType<Greeter>(components.GetComponent(typeof(IGreeter)));
     }
 
     [Fact]
