@@ -82,9 +82,8 @@ namespace JetBrains.Container.Tests
     public void BindsAssemblies()
     {
       Type fixtureComponent = typeof(FixtureComponent); // the fixture is loaded before any binder listens
-      using (QuataZa container = new QuataZa())
+      using (QuataZa container = BoundContainer())
       {
-        container.Binder.BindAssembly(typeof(ContainerTests).Assembly);
         Assert.Empty(container.GetComponents(fixtureComponent));
         container.Binder.BindExecutingAssemblyRecursive();
         Assert.Single(container.GetComponents(fixtureComponent));
