@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Threading.Tasks;
 using Fixture;
 using log4net;
 using log4net.Appender;
@@ -115,6 +116,22 @@ namespace JetBrains.Container.Tests
       using (QuataZa container = new QuataZa())
         Assert.Single(container.GetComponents(Assembly.LoadFile(copy).GetType(fixtureComponent.FullName)));
       File.Delete(copy);
+
+      PersistedAssemblyBuilder missing = new PersistedAssemblyBuilder(new AssemblyName("Missing"), typeof(object).Assembly);
+      TypeBuilder missingBase = missing.DefineDynamicModule("Missing").DefineType("MissingBase", TypeAttributes.Public);
+      missingBase.CreateType();
+      PersistedAssemblyBuilder broken = new PersistedAssemblyBuilder(new AssemblyName("Broken"), typeof(object).Assembly);
+      broken.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyWithComponentsAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+      ModuleBuilder module = broken.DefineDynamicModule("Broken");
+      module.DefineType("BrokenType", TypeAttributes.Public, missingBase).CreateType(); // Missing is never saved, so this type fails to load
+      TypeBuilder loadable = module.DefineType("LoadableComponent", TypeAttributes.Public);
+      loadable.SetCustomAttribute(new CustomAttributeBuilder(typeof(ComponentImplementationAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+      loadable.CreateType();
+      string brokenFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dll");
+      broken.Save(brokenFile);
+      using (QuataZa container = new QuataZa())
+        Assert.Single(container.GetComponents(Assembly.LoadFile(brokenFile).GetType("LoadableComponent")));
+      File.Delete(brokenFile);
     }
 
     [Fact]
@@ -169,23 +186,23 @@ namespace JetBrains.Container.Tests
       try
       {
         Log4netDefaultLoggerInitializer initializer = new Log4netDefaultLoggerInitializer();
-        initializer.InitializeLogging(); // this assembly names log4net.test.config, which stands beside it, not in the current folder
-        Assert.True(initializer.IsInitialized);
-        ILoggerRepository repository = LogManager.GetRepository(Log4netDefaultLoggerInitializer.REPO_ASSEMBLY);
-        MemoryAppender memory = (MemoryAppender) Assert.Single(repository.GetAppenders());
-
         string friendlyConfig = AppDomain.CurrentDomain.FriendlyName + ".config";
         File.Delete(friendlyConfig);
-        using (new QuataZa(initializer)) // the library names no config: <friendly name>.config in the current folder
-          Assert.False(initializer.IsInitialized);
-        Assert.Contains(memory.GetEvents(), e => e.LoggerName == typeof(QuataZa).FullName);
-
+        Task.Run(initializer.InitializeLogging).Wait(); // called from the runtime, which names no config: <friendly name>.config in the current folder
+        Assert.False(initializer.IsInitialized);
         File.Copy(Path.Combine(AppContext.BaseDirectory, "log4net.test.config"), friendlyConfig);
-        using (new QuataZa(initializer))
+        Task.Run(initializer.InitializeLogging).Wait();
+        Assert.True(initializer.IsInitialized);
+        File.Delete(friendlyConfig);
+
+        ILoggerRepository repository = LogManager.GetRepository(Log4netDefaultLoggerInitializer.REPO_ASSEMBLY);
+        MemoryAppender memory;
+        using (new QuataZa(initializer)) // through the container, this assembly names log4net.test.config, which stands beside it, not in the current folder
         {
           Assert.True(initializer.IsInitialized);
-          Assert.Single(repository.GetAppenders());
+          memory = (MemoryAppender) Assert.Single(repository.GetAppenders());
         }
+        Assert.Contains(memory.GetEvents(), e => e.LoggerName == typeof(QuataZa).FullName);
         Assert.Empty(repository.GetAppenders());
       }
       finally

@@ -107,7 +107,7 @@ namespace JetBrains.Container
       {
         foreach (Exception exception in e.LoaderExceptions)
           LOG.ErrorFormat("Failed to load type from {0}: {1}", assembly.FullName, exception);
-        return e.Types;
+        return Array.FindAll(e.Types, delegate(Type type) { return type != null; });
       }
     }
 

@@ -21,7 +21,7 @@ namespace JetBrains.Container
     {
       ILog logger = LogManagerHelper.GetCurrentClassLogger();
 
-      object[] attrs = Assembly.GetCallingAssembly().GetCustomAttributes(typeof (Log4NetDefaultConfigAttribute), false);
+      object[] attrs = CallingAssembly().GetCustomAttributes(typeof (Log4NetDefaultConfigAttribute), false);
       if (attrs.Length == 0)
       {
         FileInfo configName = new FileInfo(AppDomain.CurrentDomain.FriendlyName + ".config");
@@ -49,7 +49,7 @@ namespace JetBrains.Container
 
       Log4NetDefaultConfigAttribute configAttribute = (Log4NetDefaultConfigAttribute) attrs[0];
 
-      string assemblyBase = Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().CodeBase).LocalPath);
+      string assemblyBase = Path.GetDirectoryName(new Uri(CallingAssembly().CodeBase).LocalPath);
       string configFileName = IsDebuggerAttached ? configAttribute.DebugConfigPath : configAttribute.ConfigPath;
       FileInfo customConfigFile;
       if (Path.IsPathRooted(configFileName))
@@ -75,6 +75,20 @@ namespace JetBrains.Container
       XmlConfigurator.ConfigureAndWatch(customConfigFile);
 
       logger.DebugFormat("Logging configured with file {0}", customConfigFile.FullName);
+    }
+
+    /// <summary>
+    /// The first assembly on the stack outside this library, which calls it directly or through the container
+    /// </summary>
+    private static Assembly CallingAssembly()
+    {
+      foreach (StackFrame frame in new StackTrace().GetFrames())
+      {
+        Type type = frame.GetMethod().DeclaringType;
+        if (type != null && type.Assembly != REPO_ASSEMBLY)
+          return type.Assembly;
+      }
+      return REPO_ASSEMBLY;
     }
 
     public bool IsDebuggerAttached
