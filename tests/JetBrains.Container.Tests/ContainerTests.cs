@@ -93,7 +93,8 @@ namespace JetBrains.Container.Tests
       AssemblyBuilder plain = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Plain"), AssemblyBuilderAccess.Run);
       plain.SetCustomAttribute(new CustomAttributeBuilder(typeof(DependentAssemblyWithComponentsAttribute).GetConstructor(new Type[] {typeof(string)}), new object[] {"Fix*.dll"}));
       TypeBuilder plainType = plain.DefineDynamicModule("Plain").DefineType("PlainComponent", TypeAttributes.Public);
-      plainType.SetCustomAttribute(new CustomAttributeBuilder(typeof(ComponentImplementationAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+      CustomAttributeBuilder componentAttribute = new CustomAttributeBuilder(typeof(ComponentImplementationAttribute).GetConstructor(Type.EmptyTypes), new object[0]);
+      plainType.SetCustomAttribute(componentAttribute);
       Type plainComponent = plainType.CreateType();
       using (QuataZa container = new QuataZa())
       {
@@ -125,7 +126,7 @@ namespace JetBrains.Container.Tests
       ModuleBuilder module = broken.DefineDynamicModule("Broken");
       module.DefineType("BrokenType", TypeAttributes.Public, missingBase).CreateType(); // Missing is never saved, so this type fails to load
       TypeBuilder loadable = module.DefineType("LoadableComponent", TypeAttributes.Public);
-      loadable.SetCustomAttribute(new CustomAttributeBuilder(typeof(ComponentImplementationAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
+      loadable.SetCustomAttribute(componentAttribute);
       loadable.CreateType();
       string brokenFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dll");
       broken.Save(brokenFile);

@@ -21,7 +21,8 @@ namespace JetBrains.Container
     {
       ILog logger = LogManagerHelper.GetCurrentClassLogger();
 
-      object[] attrs = CallingAssembly().GetCustomAttributes(typeof (Log4NetDefaultConfigAttribute), false);
+      Assembly callingAssembly = CallingAssembly();
+      object[] attrs = callingAssembly.GetCustomAttributes(typeof (Log4NetDefaultConfigAttribute), false);
       if (attrs.Length == 0)
       {
         FileInfo configName = new FileInfo(AppDomain.CurrentDomain.FriendlyName + ".config");
@@ -49,7 +50,7 @@ namespace JetBrains.Container
 
       Log4NetDefaultConfigAttribute configAttribute = (Log4NetDefaultConfigAttribute) attrs[0];
 
-      string assemblyBase = Path.GetDirectoryName(new Uri(CallingAssembly().CodeBase).LocalPath);
+      string assemblyBase = Path.GetDirectoryName(new Uri(callingAssembly.CodeBase).LocalPath);
       string configFileName = IsDebuggerAttached ? configAttribute.DebugConfigPath : configAttribute.ConfigPath;
       FileInfo customConfigFile;
       if (Path.IsPathRooted(configFileName))
