@@ -49,7 +49,7 @@ namespace JetBrains.Container
       return assemblyCodebase;
     }
 
-    private void BindDependentAsselblies(Assembly assembly)
+    private void BindDependentAssemblies(Assembly assembly)
     {
       object[] dependents = assembly.GetCustomAttributes(typeof (DependentAssemblyWithComponentsAttribute), true);
       foreach (DependentAssemblyWithComponentsAttribute a in dependents)
@@ -75,7 +75,7 @@ namespace JetBrains.Container
     /// <param name="assembly">assembly</param>
     public void BindAssembly(Assembly assembly)
     {
-      BindDependentAsselblies(assembly);
+      BindDependentAssemblies(assembly);
 
       if (!CanAssemblyContainComponents(assembly))
       {
