@@ -112,11 +112,10 @@ namespace JetBrains.Container
     private ICollection CallOnGetComponent(Type interfaceType, ArrayList implementationTypes)
     {
       Hashset filteredImplTypes = new Hashset();
-      Type[] types;
 
       foreach (OnGetComponentDelegate callback in myOnGetComponent)
       {
-        types = callback(interfaceType, implementationTypes);
+        Type[] types = callback(interfaceType, implementationTypes);
         if (types != null)
           filteredImplTypes.AddRange(types);
       }

@@ -88,9 +88,7 @@ namespace JetBrains.Container
         return;
       myLoadedAssemblyNames.Add(name);
 
-      Type[] types = Types(assembly);
-
-      foreach (Type type in types)
+      foreach (Type type in Types(assembly))
       {
         object[] attr = type.GetCustomAttributes(typeof (ComponentImplementationAttribute), false);
         if(attr.Length>0)

@@ -16,10 +16,9 @@ namespace JetBrains.Container
         foreach (Assembly assembly in assemblies)
           components.Binder.BindAssemblyRecursive(assembly);
 
-        IApplication application;
         try
         {
-          application = (IApplication) components.GetComponent(typeof (IApplication));
+          IApplication application = (IApplication) components.GetComponent(typeof (IApplication));
           return application.Run(args);
         }
         catch (Exception e)

@@ -68,10 +68,8 @@ namespace JetBrains.Container
       LogManager.ResetConfiguration(REPO_ASSEMBLY);
       isInitialized = true;
 
-      AppDomain currentDomain = AppDomain.CurrentDomain;
-     
       if(configAttribute.OverrideXmlConfigFiles)
-        currentDomain.SetData("APP_CONFIG_FILE", customConfigFile.FullName);
+        AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", customConfigFile.FullName);
       
       XmlConfigurator.ConfigureAndWatch(customConfigFile);
 
